@@ -1,0 +1,613 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Security.Cryptography;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
+using BriteVel.Common;
+using BriteVel.Core.ServiceReference;
+using BriteVel.Data;
+using BriteVel.Models;
+using Valdetra.Common.Helpers;
+using BriteVel.Core.Networking;
+using Valdetra.Common;
+using BriteVel.Core.Managers;
+
+namespace BriteVel.Core.Validators
+{
+    public class FloatingLicenseValidator
+    {
+        private string computerKey;
+
+        private const string ServerUrl = "net.tcp://{0}:{1}/FloatingService/tcp";
+
+        public bool IsConnected { get {
+                return isConnected; }
+        }
+        public bool NeedsToReturnLicense { get { return needsToReturnLicense; }
+            private set { needsToReturnLicense = value; }
+        }
+
+        private readonly LicenseValidator licenseValidator;
+
+        private static NetTcpBinding GetDefaultNetTcpBinding()
+        {
+            var netTcpBinding = new NetTcpBinding();
+            netTcpBinding.Security.Mode = SecurityMode.None;
+            netTcpBinding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Windows;
+            netTcpBinding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.None;
+            netTcpBinding.Security.Message.ClientCredentialType = MessageCredentialType.None;
+            netTcpBinding.SendTimeout = TimeSpan.FromMinutes(40);
+            netTcpBinding.ReceiveTimeout = TimeSpan.FromMinutes(40);
+            netTcpBinding.OpenTimeout = TimeSpan.FromMinutes(40);
+            netTcpBinding.CloseTimeout = TimeSpan.FromMinutes(40);
+            netTcpBinding.TransferMode = TransferMode.Buffered;
+            netTcpBinding.MaxReceivedMessageSize = int.MaxValue;
+            netTcpBinding.MaxBufferSize = int.MaxValue;
+            netTcpBinding.MaxBufferPoolSize = int.MaxValue;
+            netTcpBinding.MaxConnections = 4096;
+            netTcpBinding.ReaderQuotas.MaxArrayLength=int.MaxValue;
+            netTcpBinding.ReaderQuotas.MaxBytesPerRead=int.MaxValue;
+            netTcpBinding.ReaderQuotas.MaxStringContentLength=int.MaxValue;
+            netTcpBinding.ReliableSession.Enabled = true;
+            netTcpBinding.ReliableSession.InactivityTimeout = TimeSpan.FromMinutes(45);
+            
+            return netTcpBinding;
+        }
+
+        private readonly string username;
+        private bool isConnected;
+        private bool needsToReturnLicense;
+        private string errorMessage;
+        private string serverIpAddress = "";
+        private string licenseName;
+        private int[] features = new int[0];
+        private int port = ConstantArrays.GetInt(5);
+        private FloatingServiceClient serviceClient;
+        private CancellationTokenSource cancellationTokenSource;
+
+        public string ErrorMessage
+        {
+            get { return errorMessage; }
+            private set { errorMessage = value; }
+        }
+        public string ServerIpAddress { get { return serverIpAddress; }
+            internal set { serverIpAddress = value; }
+        }
+        public string LicenseName
+        {
+            get { return licenseName; }
+            private set { licenseName = value; }
+        }
+        public int ServerPort
+        {
+            get { return port; }
+            internal set { port = value; }
+        }
+        public int[] Features { get { return features; } }
+
+        public Dictionary<Uri, string> StoredLicenses
+        {
+            get
+            {
+                var ls= licenseValidator?.StoredLicenses;
+                var result = ls?.GetStoredLicenses();
+                return result;
+            }
+        }
+
+        public FloatingLicenseValidator(LicenseValidator licenseValidator)
+        {
+            this.licenseValidator = licenseValidator;
+            username = Utilities.GetUsername();
+        }
+
+        public bool Connect(string ipAddress, int port)
+        {
+            Uri serverUri = null;
+
+            isConnected = false;
+
+            if (serviceClient != null)
+                ShutDown();
+            
+            ServerIpAddress = ipAddress;
+            ServerPort = port;
+
+            if (!ipAddress.IsValidIpAddress())
+                throw new Exception(FloatingError.InvalidIpAddress);
+
+            if (!TcpHelper.IsHostReachable(ipAddress, port, TimeSpan.FromSeconds(2)))
+                throw new Exception(FloatingError.ServerNotFound);
+
+            computerKey = null;
+
+            var netTcpBinding = GetDefaultNetTcpBinding();
+            if (cancellationTokenSource == null)
+            {
+                cancellationTokenSource = new CancellationTokenSource();
+                try
+                {
+                    Monitor(cancellationTokenSource.Token);
+                }
+                catch (Exception ex)
+                {
+                    ErrorMessage = ex.Message;
+                    throw new Exception(ex.Message);
+                }
+            }
+
+            var address = new EndpointAddress(string.Format(ServerUrl, ipAddress, port));
+
+            serviceClient = new FloatingServiceClient(netTcpBinding, address);
+
+            try
+            {
+                LicenseName = serviceClient.LicenceId;
+                serverUri = new Uri(string.Format(ServerUrl, ipAddress, port));
+
+                isConnected = true;
+
+                if (StoredLicenses != null)
+                {
+                    if (!StoredLicenses.ContainsKey(serverUri))
+                    {
+                        StoredLicenses.Add(serverUri, LicenseName);
+
+                        try
+                        {
+                            if (licenseValidator.ReaderSettings.Save(false) < 1)
+                            {
+                                ErrorMessage = string.Format(FloatingError.OnPremiseDirectConnect, string.Concat(licenseValidator.ProductName, licenseValidator.Version));
+                                throw new Exception(ErrorMessage);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorMessage = ex.Message;
+                            throw new Exception(string.Format(FloatingError.OnPremiseDirectConnect, string.Concat(licenseValidator.ProductName, licenseValidator.Version)), ex);
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                throw new Exception(FloatingError.CouldNotFindLicenseAvailable);
+            }
+
+            return true;
+        }
+
+        public bool ActivateNode()
+        {
+            NeedsToReturnLicense = false;
+
+            string clientKey = string.Join("|", licenseValidator.Licensee, licenseValidator.SerialNumber.ToString(), MachineProcessorIdentifier(), username, licenseValidator.ProductCode, computerKey);
+
+            try
+            {
+                object[] response = serviceClient.ActivateNode(clientKey);
+
+                if (response != null)
+                {
+                    if ((bool)response[0] == false)
+                    {
+                        ErrorMessage = (string)response[1];
+
+                        if ((RequireAction)response[2] == RequireAction.AddLicense)
+                            NeedsToReturnLicense = true;
+
+                        isConnected = false;
+
+                        throw new Exception(ErrorMessage);
+                    }
+
+                    GetVersion();
+
+                    ErrorMessage = "";
+
+                    return true;
+                }
+            }
+            catch (CryptographicException ex)
+            {
+                ErrorMessage = ex.Message;
+                throw new Exception(ex.Message, ex.InnerException);
+            }
+            catch (LmFloatingException ex)
+            {
+                ErrorMessage = ex.Message;
+                throw new Exception(string.Concat(StringTable.GetString(40548), ex.Message, StringTable.GetString(40522)));
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = ex.Message;
+                string errorMessage = string.Empty;
+
+                if ((ex.Message.Contains(FloatingError.CouldNotConnect))|| (ex.Message.Contains(FloatingError.CouldNotConnectTheServerActively)))
+                {
+                    errorMessage = FloatingError.LicenseManagerNotRunningOrNoLicenses;
+                }
+                else
+                {
+                    errorMessage = FloatingError.CouldNotFindLicenseAvailable;
+                }
+
+                throw new Exception(errorMessage);
+            }
+
+            isConnected = false;
+            return false;
+        }
+
+        public bool ReleaseLicense()
+        {
+            string clientKey = string.Join("|", MachineProcessorIdentifier(), username, licenseValidator.ProductCode, computerKey);
+
+            try
+            {
+                object[] response = serviceClient.ReleaseLicense(clientKey);
+
+                if (response != null)
+                {
+                    if ((bool)response[0] == false)
+                    {
+                        throw new Exception((string)response[1]);
+                    }
+
+                    isConnected = false;
+
+                    return true;
+                }
+            }
+            catch (LmFloatingException ex)
+            {
+                ErrorMessage = ex.Message;
+                throw;
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = ex.Message;
+                throw new Exception(FloatingError.CouldNotFindLicenseAvailable);
+            }
+
+            return false;
+        }
+
+        public bool BorrowLicense(out string tempKey, out string computerKey)
+        {
+            tempKey = "";
+            computerKey = "";
+            string clientKey = string.Join("|", username, licenseValidator.ProductCode, this.computerKey);
+            object[] response = serviceClient?.BorrowLicense(clientKey);
+
+            if (response != null)
+            {
+                if ((bool)response[0])
+                {
+                    tempKey = (string)response[1];
+                    computerKey = (string)response[2];
+                    isConnected = false;
+                    return true;
+                }
+                throw new Exception((string)response[1]);
+            }
+
+            return false;
+        }
+
+        public bool ReturnLicense()
+        {
+            string clientKey = string.Join("|", licenseValidator.LicenseCode, username, licenseValidator.ProductCode, computerKey);
+
+            object[] response = serviceClient?.ReturnLicense(clientKey);
+
+            if (response != null)
+            {
+                if ((bool)response[0]==false)
+                {
+                    throw new Exception((string)response[1]);
+                }
+
+                NeedsToReturnLicense = false;
+                licenseValidator.HasBeenOptimised = true;
+                return true;
+            }
+
+            return false;
+        }
+
+        public bool VerifyNetworkLicenseAtStartup()
+        {
+            ErrorMessage = "";
+
+            try
+            {
+                ConnectAndActivate();
+            }
+            catch
+            {
+                return false;
+            }
+
+            return ValidateLicense(1);
+        }
+
+        public bool VerifyNetworkLicense() => !IsConnected? false: ValidateLicense(2);
+
+        public void Connect()
+        {
+            Connect(ServerIpAddress, ServerPort, false);
+        }
+
+        public void ConnectAndActivate()
+        {
+            Connect(ServerIpAddress, ServerPort, true);
+        }
+
+        public bool VerifyConnection(string address, int port, out string licenseName, out Uri uri)
+        {
+            bool result = false;
+
+            try
+            {
+                var netTcpBinding = GetDefaultNetTcpBinding();
+
+                var endPointAddress = new EndpointAddress(string.Format(ServerUrl, address, port));
+
+                var client = new FloatingServiceClient(netTcpBinding, endPointAddress);
+
+                licenseName = client.LicenceId;
+                uri = endPointAddress.Uri;
+                ShutDown();
+                result = true;
+            }
+            catch
+            {
+                licenseName = string.Empty;
+                uri = null;
+                result = false;
+            }
+
+            return result;
+        }
+
+        private void Connect(string address, int port, bool activateOnConnection)
+        {
+            try
+            {
+                Connect(address, port);
+            }
+            catch (Exception ex)
+            {
+                isConnected = false;
+                ErrorMessage = ex.Message;
+                throw new Exception(ErrorMessage);
+            }
+
+            try
+            {
+                if (activateOnConnection)
+                    ActivateNode();
+            }
+            catch (Exception ex)
+            {
+                isConnected = false;
+                ErrorMessage = ex.Message;
+                throw new Exception(ErrorMessage);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (cancellationTokenSource != null)
+                cancellationTokenSource.Cancel();
+
+            try
+            {
+                if ((serviceClient != null))
+                {
+                    if (IsConnected)
+                    {
+                        if (IsServiceAvailable())
+                            ReleaseLicense();
+                    }
+
+                    ShutDown();
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        public bool ValidateLicense(int numOfTry = 1)
+        {
+            bool result = false;
+
+            if ((serviceClient != null))
+            {
+                if (IsConnected)
+                {
+                    for (int i = 0; i < numOfTry; i++)
+                    {
+                        // Check the connection before attempting to validate the license
+                        if (IsServiceAvailable())
+                        {
+                            ErrorMessage = string.Empty;
+                            string clientKey=string.Empty;
+                            try
+                            {
+                                clientKey = string.Join("|", username, licenseValidator.ProductCode, computerKey);
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorMessage = ex.Message;
+                                isConnected = false;
+                                return false;
+                            }
+                            
+                            try
+                            {
+                                var response = serviceClient.ValidateLicense(clientKey);
+
+                                if (response != null)
+                                {
+                                    bool state = (bool)response[0];
+                                    if (!state)
+                                    {
+                                        ErrorMessage = response.Length > 1 ? (string) response[1] : string.Empty;
+                                        isConnected = false;
+                                    }
+
+                                    return state;
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorMessage = ex.Message;
+
+                                if (numOfTry > 1)
+                                    Sleep(2);
+                            }
+                        }
+                        else
+                        {
+                            ShutDown();
+
+                            isConnected = false;
+                            return false;
+                        }
+                    }
+                    isConnected = false;
+                    return false;
+                }
+            }
+
+            return result;
+        }
+
+        public void DeleteStoredLicense(Uri licenseUri)
+        {
+            if (this.StoredLicenses.ContainsKey(licenseUri))
+            {
+                this.StoredLicenses.Remove(licenseUri);
+                licenseValidator.ReaderSettings.Save(false);
+            }
+        }
+
+        public void SaveStoredLicenses(ThreadSafeObservableCollection<NetworkLicense> networkLicenses)
+        {
+            this.StoredLicenses.Clear();
+
+            foreach (var networkLicense in networkLicenses)
+            {
+                this.AddLicense(networkLicense.Uri, networkLicense.FriendlyName);
+            }
+
+            licenseValidator.ReaderSettings.Save(false);
+        }
+        
+        /// <summary>
+        /// Adds the license to the stored licenses
+        /// </summary>
+        public void AddLicense(Uri licenseUri, string name)
+        {
+            if(!(this.StoredLicenses.ContainsKey(licenseUri)))
+            {
+                this.StoredLicenses.Add(licenseUri,name);
+            }
+        }
+
+        private bool IsServiceAvailable()
+        {
+           return serviceClient.State == CommunicationState.Opened || serviceClient.State == CommunicationState.Created;
+        }
+        
+        private void GetVersion()
+        {
+            try
+            {
+                string info = serviceClient.GetInfo();
+
+                if (string.IsNullOrEmpty(info))
+                    return;
+
+                string[] data = info.GetUnscrambedString("|").Split((char)ConstantArrays.GetInt(41));
+
+                features= data.Select(int.Parse).ToArray();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void Monitor(CancellationToken cancellationToken)
+        {
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    try
+                    {
+                        if (cancellationToken.IsCancellationRequested)
+                            cancellationToken.ThrowIfCancellationRequested();
+
+                        VerifyNetworkLicense();
+
+                        await Task.Delay(TimeSpan.FromSeconds(7), cancellationToken);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        cancellationTokenSource.Dispose();
+                        cancellationTokenSource = null;
+                        return;
+                    }
+                    catch (NullReferenceException ex)
+                    {
+                        ErrorMessage = ex.Message;
+                        throw new FloatingLicenseException(ErrorMessage, ex);
+                    }
+                    catch
+                    {
+                        await Task.Delay(TimeSpan.FromSeconds(ConstantArrays.GetDouble(0)), cancellationToken);
+                    }
+                }
+            }, cancellationToken);
+        }
+
+        private static string MachineProcessorIdentifier()
+        {
+            Process currentProcess = Process.GetCurrentProcess();
+            return $"{currentProcess.MachineName}{currentProcess.Id}";
+        }
+
+        private static void Sleep(int seconds = 20) => Thread.Sleep(TimeSpan.FromSeconds(seconds));
+
+        private void ShutDown()
+        {
+            if (serviceClient == null) return;
+            try
+            {
+                serviceClient.Close();
+            }
+            catch (FaultException)
+            {
+                serviceClient.Abort();
+            }
+            catch (CommunicationException)
+            {
+                serviceClient.Abort();
+            }
+            catch (TimeoutException)
+            {
+                serviceClient.Abort();
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace BriteVel.Events
+{
+    internal class ActivationViewCloseEvent
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace BriteVel.Events
+{
+    internal class ActivationViewDisplayMessageEvent
+    {
+        public bool DisplayMessage { get; set; }
+    }
+}

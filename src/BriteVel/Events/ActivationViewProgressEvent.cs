@@ -1,0 +1,12 @@
+namespace BriteVel.Events
+{
+    internal class ActivationViewProgressEvent
+    {
+        public ActivationViewProgressEvent(string message)
+        {
+            this.Message = message;
+        }
+
+        public string Message { get; }
+    }
+}
