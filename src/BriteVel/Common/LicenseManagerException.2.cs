@@ -6,16 +6,8 @@ using System;
 
 namespace BriteVel.Common
 {
-	public class LicenseManagerException : ApplicationException
+	public partial class LicenseManagerException
 	{
-		public LicenseManagerException(string message) : base(message)
-		{
-		}
-
-		public LicenseManagerException(string message, Exception exc) : base(message, exc)
-		{
-		}
-
 		/// <summary>
 		/// Only 101, 106 and 110 map specially (106 gives -56); every other code, zero included,
 		/// yields -1.

@@ -2,7 +2,7 @@ namespace BriteVel.Common
 {
     using System;
 
-    public class LicenseManagerException : ApplicationException
+    public partial class LicenseManagerException : ApplicationException
     {
         public LicenseManagerException(string message) : base(message)
         {

@@ -1,7 +1,7 @@
 namespace BriteVel.Data
 {
     using Valdetra.Common.Helpers;
-    using QLM.Core;
+    using BriteVel.Core;
     using Helper;
     using System;
     using System.IO;

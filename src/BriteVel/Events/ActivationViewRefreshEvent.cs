@@ -1,7 +1,7 @@
 namespace BriteVel.Events
 {
     using System;
-    using QLM.Views;
+    using BriteVel.Views;
 
     internal class ActivationViewRefreshEvent
     {

@@ -18,6 +18,14 @@ namespace BriteVel.Helper
             return int.Parse(strValue.Trim());
         }
 
+        /// <summary>
+        /// True for an IP address or a host name.
+        /// </summary>
+        public static bool IsValidIpAddress(this string address)
+        {
+            return Uri.CheckHostName(address) != UriHostNameType.Unknown;
+        }
+
         public static int GethWnd(this Window window)
         {
             var interop = new WindowInteropHelper(window);

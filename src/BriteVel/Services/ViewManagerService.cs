@@ -3,8 +3,7 @@ namespace BriteVel.Services
     using System;
     using System.Collections.Concurrent;
     using System.Windows;
-    using QLM.Core;
-    using QLM.Views;
+    using BriteVel.Views;
 
     internal class ViewManagerService
     {

@@ -272,10 +272,10 @@ namespace BriteVel.ViewModels
             // Icons other than Error and Success leave the previous icon in place.
             switch (message.Icon)
             {
-                case Valdetra.Common.Helpers.MessageIcon.Error:
+                case BriteVel.Events.MessageIcon.Error:
                     MessageIcon = WarningIconUrl;
                     break;
-                case Valdetra.Common.Helpers.MessageIcon.Success:
+                case BriteVel.Events.MessageIcon.Success:
                     MessageIcon = CheckIconUrl;
                     break;
             }

@@ -13,7 +13,6 @@ namespace BriteVel.ViewModels
     using Core;
     using Data;
     using Events;
-    using Properties;
     using Core.Methods;
     using Views;
     using Valdetra.Common.Helpers;

@@ -2,8 +2,7 @@ namespace BriteVel.ViewModels
 {
     using Valdetra.Common.Helpers;
     using Valdetra.Common.Properties;
-    using QLM.Core;
-    using QLM.Services;
+    using BriteVel.Core;
     using System;
     using System.Windows;
 

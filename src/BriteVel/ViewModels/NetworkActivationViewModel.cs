@@ -338,7 +338,7 @@ namespace BriteVel.ViewModels
                 this.licenseDiscovery = new LicenseDiscovery(fLicense);
                 this.licenseDiscovery.Progress += this.LicenseDiscoveryProgress;
             }
-            SetBusyStatus(isBusy: true, allowCancel: true);
+            SetBusyStatus(isBusy: true, canCancel: true);
             try
             {
                 await this.licenseDiscovery.Search();
@@ -363,7 +363,7 @@ namespace BriteVel.ViewModels
             }
             // Reached even when Search threw, because the exception is caught above, so the busy
             // state is always cleared.
-            SetBusyStatus(isBusy: false, allowCancel: false);
+            SetBusyStatus(isBusy: false, canCancel: false);
             return true;
         }
 

@@ -12,7 +12,6 @@ using BriteVel.Core;
 using BriteVel.Core.Methods;
 using BriteVel.Core.Validators;
 using BriteVel.Events;
-using BriteVel.Properties;
 
 namespace BriteVel.ViewModels
 {

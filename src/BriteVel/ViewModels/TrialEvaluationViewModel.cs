@@ -1,7 +1,7 @@
 namespace BriteVel.ViewModels
 {
     using Valdetra.Common.Helpers;
-    using QLM.Core;
+    using BriteVel.Core;
 
     internal class TrialEvaluationViewModel : TrialExpiredViewModel
     {

@@ -2,7 +2,7 @@ namespace BriteVel.ViewModels
 {
     using Valdetra.Common.Helpers;
     using Events;
-    using QLM.Core.Methods;
+    using BriteVel.Core.Methods;
     using System.Diagnostics;
 
     internal class TrialExpiredViewModel : ActivationViewModelBase

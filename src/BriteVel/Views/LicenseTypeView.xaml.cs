@@ -3,7 +3,6 @@
  * that the base class forwards validation and parameter loading to.
  */
 using System.Windows;
-using BriteVel.Properties;
 using BriteVel.ViewModels;
 
 namespace BriteVel.Views

@@ -3,7 +3,6 @@
  * returns it from Model so the base class can validate it and load its parameters.
  */
 using System.Windows;
-using BriteVel.Properties;
 using BriteVel.ViewModels;
 
 namespace BriteVel.Views

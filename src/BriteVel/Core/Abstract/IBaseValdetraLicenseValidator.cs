@@ -6,7 +6,6 @@
  */
 using Valdetra.Common;
 using Valdetra.Common.Data;
-using Valdetra.Common.Date;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

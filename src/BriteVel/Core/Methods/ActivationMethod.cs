@@ -3,7 +3,6 @@ using System.Windows;
 using QlmLicenseLib;
 using Valdetra.Common.Events;
 using Valdetra.Common.Helpers;
-using Valdetra.Common.Helpers.Verification;
 using Valdetra.Common.Properties;
 using Valdetra.Common.Services;
 using BriteVel.Core.Validators;
@@ -111,7 +110,7 @@ namespace BriteVel.Core.Methods
             bool bValid = validator.VerifyLicense(LicenseTypes.Trial);
             validator.LogLicenseProperties();
 
-            if (validator.QlmLicenseType != LicenseTypes.None)
+            if (validator.QlmLicenseType != LicenseTypes.NotDefined)
             {
                 if (bValid)
                 {

@@ -10,7 +10,6 @@ using System.Windows;
 
 using Valdetra.Common.Data;
 using Valdetra.Common.Helpers;
-using Valdetra.Common.Date;
 using Valdetra.Common.Views;
 using BriteVel.Views;
 using BriteVel.Data;
@@ -31,9 +30,9 @@ namespace BriteVel.Core.Validators
 
 		public static bool FIPSCompatibilityError;
 		private int iQlmProductId;
-		private bool isEvaluation;
+		protected bool isEvaluation;
 		protected bool evaluationExpired;
-		private bool wrongProductVersion;
+		protected bool wrongProductVersion;
 		private bool mNeedsActivation;
 		private bool mIsLicenseValid;
 		private int remainingActivations;
@@ -66,7 +65,11 @@ namespace BriteVel.Core.Validators
         public int Id { get; private set; }
 
 		private string computerId = string.Empty;
-		private int evaluationRemainingDays = -1;
+		/// <summary>
+		/// A value of -1 means no remaining evaluation days are known. Each ValidateLicense call
+		/// resets it, and only an unexpired evaluation sets it.
+		/// </summary>
+		protected int evaluationRemainingDays = -1;
         private readonly string TempPassEmailAddress = "temp@vendor.example";
         private readonly int MaxTempNumOfDays = 180; // Maximum number of days allowed for a generated temporary key
         
@@ -226,6 +229,8 @@ namespace BriteVel.Core.Validators
 		/// The name of the product.
 		/// </value>
 		public string ProductName => license?.ProductName;
+
+		internal string ProductCode => productId;
 
         
         /// <summary>

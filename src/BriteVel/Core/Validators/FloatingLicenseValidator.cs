@@ -7,13 +7,12 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using BriteVel.Common;
-using BriteVel.Core.ServiceReference;
 using BriteVel.Data;
+using BriteVel.Helper;
 using BriteVel.Models;
+using BriteVel.Services;
 using Valdetra.Common.Helpers;
-using BriteVel.Core.Networking;
 using Valdetra.Common;
-using BriteVel.Core.Managers;
 
 namespace BriteVel.Core.Validators
 {
@@ -30,7 +29,7 @@ namespace BriteVel.Core.Validators
             private set { needsToReturnLicense = value; }
         }
 
-        private readonly LicenseValidator licenseValidator;
+        private readonly BaseValdetraLicenseValidator licenseValidator;
 
         private static NetTcpBinding GetDefaultNetTcpBinding()
         {
@@ -92,16 +91,14 @@ namespace BriteVel.Core.Validators
         {
             get
             {
-                var ls= licenseValidator?.StoredLicenses;
-                var result = ls?.GetStoredLicenses();
-                return result;
+                return licenseValidator?.Settings?.StoredNetworkLicenses;
             }
         }
 
-        public FloatingLicenseValidator(LicenseValidator licenseValidator)
+        public FloatingLicenseValidator(BaseValdetraLicenseValidator licenseValidator)
         {
             this.licenseValidator = licenseValidator;
-            username = Utilities.GetUsername();
+            username = SecurityHelper.GetCurrentUserName();
         }
 
         public bool Connect(string ipAddress, int port)
@@ -119,7 +116,7 @@ namespace BriteVel.Core.Validators
             if (!ipAddress.IsValidIpAddress())
                 throw new Exception(FloatingError.InvalidIpAddress);
 
-            if (!TcpHelper.IsHostReachable(ipAddress, port, TimeSpan.FromSeconds(2)))
+            if (!NetworkHelper.VerifyConnection(ipAddress, port, TimeSpan.FromSeconds(2)))
                 throw new Exception(FloatingError.ServerNotFound);
 
             computerKey = null;
@@ -145,7 +142,7 @@ namespace BriteVel.Core.Validators
 
             try
             {
-                LicenseName = serviceClient.LicenceId;
+                LicenseName = serviceClient.TestConnection();
                 serverUri = new Uri(string.Format(ServerUrl, ipAddress, port));
 
                 isConnected = true;
@@ -158,16 +155,16 @@ namespace BriteVel.Core.Validators
 
                         try
                         {
-                            if (licenseValidator.ReaderSettings.Save(false) < 1)
+                            if (licenseValidator.Settings.Save(false) < 0)
                             {
-                                ErrorMessage = string.Format(FloatingError.OnPremiseDirectConnect, string.Concat(licenseValidator.ProductName, licenseValidator.Version));
+                                ErrorMessage = string.Format(FloatingError.OnPremiseDirectConnect, string.Concat(licenseValidator.ProductName, licenseValidator.ProductVersion));
                                 throw new Exception(ErrorMessage);
                             }
                         }
                         catch (Exception ex)
                         {
                             ErrorMessage = ex.Message;
-                            throw new Exception(string.Format(FloatingError.OnPremiseDirectConnect, string.Concat(licenseValidator.ProductName, licenseValidator.Version)), ex);
+                            throw new Exception(string.Format(FloatingError.OnPremiseDirectConnect, string.Concat(licenseValidator.ProductName, licenseValidator.ProductVersion)), ex);
                         }
                     }
                 }
@@ -184,7 +181,7 @@ namespace BriteVel.Core.Validators
         {
             NeedsToReturnLicense = false;
 
-            string clientKey = string.Join("|", licenseValidator.Licensee, licenseValidator.SerialNumber.ToString(), MachineProcessorIdentifier(), username, licenseValidator.ProductCode, computerKey);
+            string clientKey = string.Join("|", licenseValidator.GetCustomerInfo(), licenseValidator.Id.ToString(), MachineProcessorIdentifier(), username, licenseValidator.ProductCode, computerKey);
 
             try
             {
@@ -248,7 +245,7 @@ namespace BriteVel.Core.Validators
 
             try
             {
-                object[] response = serviceClient.ReleaseLicense(clientKey);
+                object[] response = serviceClient.ReleaseNode(clientKey);
 
                 if (response != null)
                 {
@@ -276,6 +273,20 @@ namespace BriteVel.Core.Validators
             return false;
         }
 
+        /// <summary>
+        /// Borrows the license and gives the maintenance plan end date, read before borrowing
+        /// because the borrow ends the connection.
+        /// </summary>
+        public bool BorrowLicense(out string tempKey, out string computerKey, out DateTime maintenancePlanEndDate)
+        {
+            maintenancePlanEndDate = GetMaintenancePlanRenewalDate();
+            return BorrowLicense(out tempKey, out computerKey);
+        }
+
+        public bool IsMaintenancePlanActive() => serviceClient != null && serviceClient.IsMaintenancePlanActive();
+
+        public DateTime GetMaintenancePlanRenewalDate() => serviceClient?.GetMaintenancePlanRenewalDate() ?? DateTime.MinValue;
+
         public bool BorrowLicense(out string tempKey, out string computerKey)
         {
             tempKey = "";
@@ -300,7 +311,7 @@ namespace BriteVel.Core.Validators
 
         public bool ReturnLicense()
         {
-            string clientKey = string.Join("|", licenseValidator.LicenseCode, username, licenseValidator.ProductCode, computerKey);
+            string clientKey = string.Join("|", licenseValidator.ActivationKey, username, licenseValidator.ProductCode, computerKey);
 
             object[] response = serviceClient?.ReturnLicense(clientKey);
 
@@ -312,7 +323,6 @@ namespace BriteVel.Core.Validators
                 }
 
                 NeedsToReturnLicense = false;
-                licenseValidator.HasBeenOptimised = true;
                 return true;
             }
 
@@ -359,9 +369,9 @@ namespace BriteVel.Core.Validators
 
                 var client = new FloatingServiceClient(netTcpBinding, endPointAddress);
 
-                licenseName = client.LicenceId;
+                licenseName = client.TestConnection();
                 uri = endPointAddress.Uri;
-                ShutDown();
+                try { client.Close(); } catch { client.Abort(); }
                 result = true;
             }
             catch
@@ -494,7 +504,7 @@ namespace BriteVel.Core.Validators
             if (this.StoredLicenses.ContainsKey(licenseUri))
             {
                 this.StoredLicenses.Remove(licenseUri);
-                licenseValidator.ReaderSettings.Save(false);
+                licenseValidator.Settings.Save(false);
             }
         }
 
@@ -504,10 +514,10 @@ namespace BriteVel.Core.Validators
 
             foreach (var networkLicense in networkLicenses)
             {
-                this.AddLicense(networkLicense.Uri, networkLicense.FriendlyName);
+                this.AddLicense(networkLicense.Uri, networkLicense.Name);
             }
 
-            licenseValidator.ReaderSettings.Save(false);
+            licenseValidator.Settings.Save(false);
         }
         
         /// <summary>
@@ -530,7 +540,7 @@ namespace BriteVel.Core.Validators
         {
             try
             {
-                string info = serviceClient.GetInfo();
+                string info = serviceClient.GetFeatures();
 
                 if (string.IsNullOrEmpty(info))
                     return;
@@ -568,7 +578,7 @@ namespace BriteVel.Core.Validators
                     catch (NullReferenceException ex)
                     {
                         ErrorMessage = ex.Message;
-                        throw new FloatingLicenseException(ErrorMessage, ex);
+                        throw new LmFloatingException(ErrorMessage, ex);
                     }
                     catch
                     {

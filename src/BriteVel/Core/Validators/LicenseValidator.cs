@@ -11,7 +11,6 @@
  */
 using Valdetra.Common;
 using Valdetra.Common.Data;
-using Valdetra.Common.Date;
 using BriteVel.Core.Abstract;
 using BriteVel.Core.Methods;
 using BriteVel.Events;
@@ -35,14 +34,7 @@ namespace BriteVel.Core.Validators
         /// </summary>
         protected string activationKey;
         protected string computerKey;
-        protected bool isEvaluation;
-        protected bool wrongProductVersion;
         protected EServerErrorCode serverErrorCode;
-        /// <summary>
-        /// A value of -1 means no remaining evaluation days are known. Each ValidateLicense call
-        /// resets it, and only an unexpired evaluation sets it.
-        /// </summary>
-        protected int evaluationRemainingDays = -1;
         protected string customData1 = String.Empty;
         protected string customData2 = String.Empty;
         protected string customData3 = String.Empty;

@@ -1,23 +1,25 @@
 using BriteVel.Core;
+using BriteVel.Core.Abstract;
+using BriteVel.Core.Methods;
 
 namespace BriteVel.Core.Validators
 {
     public class NetworkLicenseValidator : LicenseValidator
     {
-        private readonly IMethodSource activationMethods;
+        private readonly ILicenseActivationMethods activationMethods;
 
         public NetworkLicenseValidator(int instance) : base(instance, true)
         {
-            activationMethods = new NetworkMethodSource();
+            activationMethods = new ServerActivationMethods();
 
             if (Settings.LicenseType != LicenseTypes.Cloud)
             {
                 Settings.LicenseType = LicenseTypes.Cloud;
-                Settings.IsModified = true;
+                Settings.Save(false);
             }
         }
 
-        internal override IMethodSource ActivationMethods
+        internal override ILicenseActivationMethods ActivationMethods
         {
             get { return activationMethods; }
         }
