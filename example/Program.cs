@@ -12,12 +12,12 @@ namespace Example
         {
             var validator = new LicenseValidatorService().CreateInstance();
             validator.Init(11);
-            validator.VerifyLicenseAtStartup();
+            bool isValid = validator.VerifyLicenseAtStartup();
 
-            Console.WriteLine("IsLicenseValid: " + validator.IsLicenseValid);
+            Console.WriteLine("VerifyLicenseAtStartup: " + isValid);
             Console.WriteLine("ErrorMessage: " + validator.ErrorMessage);
 
-            if (!validator.IsLicenseValid)
+            if (!isValid)
             {
                 validator.DisplayLicenseDlg(0);
             }

@@ -4,7 +4,7 @@ using System;
 namespace QlmLicenseLib
 {
     /// <summary>
-    /// What ParseResults read from a reply. NewFloatingSeats starts at -1 ("no change").
+    /// What ParseResults read from a reply. NewFloatingSeats starts at -1 ("no change"), Status at STATUS_FAIL.
     /// </summary>
     public class LicenseInfo : ILicenseInfo
     {
@@ -21,6 +21,6 @@ namespace QlmLicenseLib
         public string NewFeatures { get; internal set; } = "";
         public int NewFloatingSeats { get; internal set; } = -1;
         public EServerErrorCode ServerErrorCode { get; internal set; }
-        public ReturnStatus Status { get; internal set; }
+        public ReturnStatus Status { get; internal set; } = ReturnStatus.STATUS_FAIL;
     }
 }

@@ -4,7 +4,6 @@ namespace BriteVel.Tests
     using System.Net;
     using System.Net.Sockets;
     using BriteVel.Helper;
-    using BriteVel.Services;
     using Xunit;
 
     [Collection("LicenceFolder")]
@@ -31,19 +30,19 @@ namespace BriteVel.Tests
         [Fact]
         public void AvailablePortSkipsATakenPort()
         {
-            var service = new NetworkLicenseValidatorService();
-            var listener = new TcpListener(IPAddress.Loopback, 8080);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             try
             {
-                Assert.Equal(8081, service.GetAvailablePort());
+                Assert.NotEqual(port, NetworkHelper.GetAvailablePort(port));
             }
             finally
             {
                 listener.Stop();
             }
 
-            Assert.Equal(8080, service.GetAvailablePort());
+            Assert.Equal(port, NetworkHelper.GetAvailablePort(port));
         }
     }
 }
