@@ -26,6 +26,10 @@ namespace BriteVel.Tests
             var loaded = LicenseVersion.Load(Instance);
             Assert.Equal(12, loaded.GetProductVersion());
             Assert.True(loaded.GetMaintenance());
+
+            loaded.Reset();
+            loaded.Save();
+            Assert.Equal(0, LicenseVersion.Load(Instance).GetProductVersion());
         }
 
         [Fact]

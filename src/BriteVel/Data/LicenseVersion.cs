@@ -127,7 +127,6 @@ namespace BriteVel.Data
 
         public void Reset()
         {
-            this.Id = 0;
             this.StoredProductVersion = string.Empty;
             this.MaintenanceDate = DateTime.MinValue;
         }

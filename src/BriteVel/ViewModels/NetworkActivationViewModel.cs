@@ -495,13 +495,13 @@ namespace BriteVel.ViewModels
         /// </summary>
         private async void Connect(object obj)
         {
-            bool isSuccessful;
+            bool isSuccessful = false;
             this.IsConnected = false;
             if (this.SelectedLicense == null)
             {
                 return;
             }
-            isSuccessful = await RunAsync(() =>
+            bool ranThrough = await RunAsync(() =>
             {
                 var uri = this.SelectedLicense.Uri;
                 isSuccessful = LicenseValidator.FloatingLicense.Connect(uri.Host, uri.Port);
@@ -530,7 +530,7 @@ namespace BriteVel.ViewModels
             });
             // IsConnected is taken from the floating licence instead of being forced true, so the
             // buttons reflect the real connection.
-            if (isSuccessful)
+            if (ranThrough && isSuccessful)
             {
                 // SendMessage events must be after IsConnected setter because it causes the controls to refresh prematurely
                 IsConnected = LicenseValidator.FloatingLicense.IsConnected;

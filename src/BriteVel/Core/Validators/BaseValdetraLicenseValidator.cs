@@ -1007,6 +1007,17 @@ namespace BriteVel.Core.Validators
 
 		internal bool VerifyLicenseAtStartup(LicenseTypes licenseType)
 		{
+			if (licenseType == LicenseTypes.NotDefined)
+			{
+				isEvaluation = false;
+				IsSubscription = false;
+				evaluationExpired = false;
+				mNeedsActivation = true;
+				mIsLicenseValid = false;
+				errorMessage = Valdetra.Common.Properties.Resources.LicenseTypeIsNotDefined;
+
+				return false;
+			}
 			if (ActivationMethods.Methods.All(m => m.LicenseType != licenseType))
 			{
 				return false;
@@ -1022,17 +1033,6 @@ namespace BriteVel.Core.Validators
 				licenseValidationMap[LicenseTypes.Offline] = true;
 				licenseValidationMap[LicenseTypes.Cloud] = true;
 				return VerifyCloudLicenseAtStartup();
-			}
-			if (licenseType == LicenseTypes.NotDefined)
-			{
-				isEvaluation = false;
-				IsSubscription = false;
-				evaluationExpired = false;
-				mNeedsActivation = true;
-				mIsLicenseValid = false;
-				errorMessage = Valdetra.Common.Properties.Resources.LicenseTypeIsNotDefined;
-
-				return false;
 			}
 			if (licenseType == LicenseTypes.Dongle)
             {

@@ -456,7 +456,7 @@ namespace BriteVel.Core.Validators
         }
 
         /// <summary>
-        /// Asks the server for a new computer key for ActivationKey, validates that key locally,
+        /// Asks the server for a new computer key for activationKey, validates that key locally,
         /// and stores both keys only if they pass. Returns false if the server cannot be pinged or
         /// its reply cannot be parsed.
         /// </summary>
@@ -474,7 +474,7 @@ namespace BriteVel.Core.Validators
                 return false;
             // The same variable is reused to receive the reply from ReactivateLicense.
             errorSignature = String.Empty;
-            license.ReactivateLicense(license.DefaultWebServiceUrl, ActivationKey, computerID, out errorSignature);
+            license.ReactivateLicense(license.DefaultWebServiceUrl, activationKey, computerID, out errorSignature);
             //
             //  Parse the license info from the soap reply.
             //
@@ -516,7 +516,7 @@ namespace BriteVel.Core.Validators
 
             // A null result leaves the method returning false with whatever message the engine
             // wrote.
-            ILicenseInfo verifyLicense = license.VerifyActivatedLicenseFile(ActivationKey, ComputerKey, computerID, ref errorMessage);
+            ILicenseInfo verifyLicense = license.VerifyActivatedLicenseFile(activationKey, computerKey, computerID, ref errorMessage);
             //
             //  The license was validated by the server.
             //
@@ -585,6 +585,7 @@ namespace BriteVel.Core.Validators
                 // through errorMessage.
                 var filename = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), productPropertiesFileName);
                 license.WriteProductPropertiesFile(ActivationKey, filename, ref errorMessage);
+                bSuccessful = String.IsNullOrEmpty(errorMessage);
             }
             catch (Exception ex)
             {
