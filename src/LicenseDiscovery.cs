@@ -46,13 +46,13 @@ internal class LicenseDiscovery
 
     private void RunDiscovery(CancellationToken cancellationToken)
     {
-        DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
+        using DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
         FindCriteria findCriteria = new FindCriteria(typeof(IFloatingService));
         findCriteria.Duration = TimeSpan.FromSeconds(1.0);
 
         discoveryClient.FindProgressChanged += OnFindProgressChanged;
         discoveryClient.FindCompleted += OnFindCompleted;
-        discoveryClient.FindAsync(findCriteria);
+        discoveryClient.FindAsync(findCriteria, findCriteria);
 
         while (!searchCompleted)
         {

@@ -43,7 +43,7 @@ internal class NetworkHelper
     {
         try
         {
-            var pinger = new Ping();
+            using var pinger = new Ping();
             var reply = pinger.Send(serverName);
             if (reply == null || reply.Status.Equals(IPStatus.Success) == false)
                 return false;
@@ -60,7 +60,7 @@ internal class NetworkHelper
     {
         try
         {
-            var client = new TcpClient();
+            using var client = new TcpClient();
             client.BeginConnect(serverName, portNumber, null, null).AsyncWaitHandle.WaitOne(timeout);
             if (client.Connected == false) 
                 return false;
@@ -78,11 +78,8 @@ internal class NetworkHelper
     public static int FindFreePort(int minPortNumber)
     {
         var activeTcpListeners = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners();
-        for (var i = 0; i < activeTcpListeners.Length; i++)
-        {
-            if (activeTcpListeners[i].Port == minPortNumber)
-                minPortNumber = minPortNumber + 1;
-        }
+        while (activeTcpListeners.Any(listener => listener.Port == minPortNumber))
+            minPortNumber = minPortNumber + 1;
 
         return minPortNumber;
     }

@@ -41,7 +41,7 @@ namespace BriteVel.Core
             var taskSearch = Task.Run(() =>
             {
                 // Create a client with a UDP discovery endpoint
-                DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
+                using DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
 
                 // Create FindCriteria object that contains details about what the client wants to discover (in this case services which expose IFloatingService as one of
                 // ContractTypes they support)
@@ -54,7 +54,7 @@ namespace BriteVel.Core
                 discoveryClient.FindCompleted += DiscoveryClientFindCompleted;
 
                 // Call find asynchronously. Notice that there is no return value as result is captured via FindProgressChanged & FindCompleted events
-                discoveryClient.FindAsync(criteria);
+                discoveryClient.FindAsync(criteria, criteria);
 
                 while (!isFindCompleted)
                 {

@@ -53,7 +53,7 @@ namespace BriteVel.Helper
 
             try
             {
-                Ping ping = new Ping();
+                using Ping ping = new Ping();
                 PingReply pingStatus = ping.Send(ipAddress);
 
                 if (pingStatus == null || pingStatus.Status != IPStatus.Success)
@@ -72,7 +72,7 @@ namespace BriteVel.Helper
         {
             try
             {
-                var tcpClient = new TcpClient();
+                using var tcpClient = new TcpClient();
                 tcpClient.ConnectAsync(ipAddress, port).Wait(timeout);
                 if (!tcpClient.Connected)
                     return false;
@@ -93,12 +93,9 @@ namespace BriteVel.Helper
             //Evaluate current system TCP connections. This is the same information provided by the netstat command line application, just in .Net strongly-typed object form.  We will look through the list, and if our port we would like to use in our TcpListener is occupied, we will set this port the next available port for us to use.
             var currentTCPConnections = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners();
 
-            foreach (var connection in currentTCPConnections)
-            {
-                //someone using port?
-                if (connection.Port == defaultPort)
-                    defaultPort = defaultPort + 1;
-            }
+            //someone using port?
+            while (currentTCPConnections.Any(connection => connection.Port == defaultPort))
+                defaultPort = defaultPort + 1;
 
             return defaultPort;
         }

@@ -8,6 +8,7 @@
  * modules and ends processes this one started.
  */
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Management;
@@ -178,7 +179,7 @@ namespace BriteVel.ViewModels
                 // running instance, once for each instance other than this one.
                 if(processes.Length > 1)
                 {
-                    Process thisProcess = Process.GetCurrentProcess();
+                    using Process thisProcess = Process.GetCurrentProcess();
                     foreach (Process process in processes)
                     {
                         if (thisProcess.Id != process.Id)
@@ -187,6 +188,9 @@ namespace BriteVel.ViewModels
                         }
                     }
                 }
+
+                foreach (Process process in processes)
+                    process.Dispose();
 
                 keyfileInUseCount += processRunCounts[index++];
             }
@@ -207,22 +211,34 @@ namespace BriteVel.ViewModels
             string query = $"SELECT * FROM Win32_Process WHERE ParentProcessId={parentProcessId}";
 
             // WMI lists every Win32_Process whose ParentProcessId equals the given id, so a match
-            // may have been started by an earlier process that held the same id.
-            ManagementObjectSearcher search = new ManagementObjectSearcher(query);
-            ManagementObjectCollection moc = search.Get();
+            // may have been started by an earlier process that held the same id. Such a match
+            // started before the parent and is left running.
+            using ManagementObjectSearcher search = new ManagementObjectSearcher(query);
+            using ManagementObjectCollection moc = search.Get();
+            using Process parent = Process.GetProcessById((int)parentProcessId);
+            using Process current = Process.GetCurrentProcess();
 
             if (moc.Count > 0)
             {
                 foreach (ManagementObject mo in moc)
                 {
                     // WMI reports ProcessId as a uint. The current process is skipped so it never
-                    // ends itself. GetProcessById throws if the process has exited in the
-                    // meantime, and nothing here catches that.
+                    // ends itself. A process that has exited in the meantime is passed over.
                     uint processId = (uint)mo["ProcessId"];
-                    if ((int)processId != Process.GetCurrentProcess().Id)
+                    if ((int)processId != current.Id)
                     {
-                        Process.GetProcessById((int)processId).Kill();
-                        subProcesses++;
+                        try
+                        {
+                            using Process process = Process.GetProcessById((int)processId);
+                            if (process.StartTime < parent.StartTime)
+                                continue;
+
+                            process.Kill();
+                            subProcesses++;
+                        }
+                        catch (ArgumentException) { }
+                        catch (InvalidOperationException) { }
+                        catch (Win32Exception) { }
                     }
                 }
             }
