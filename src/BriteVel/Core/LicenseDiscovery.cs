@@ -86,10 +86,10 @@ namespace BriteVel.Core
                 var port = endpointDiscoveryMetadata.Address.Uri.Port;
 
                 string licenseName;
-                Uri discoverdUrl;
-                if (licenseValidator.VerifyConnection(url, port, out licenseName, out discoverdUrl))
+                Uri discoveredUrl;
+                if (licenseValidator.VerifyConnection(url, port, out licenseName, out discoveredUrl))
                 {
-                    networkLicenses.Add(discoverdUrl, licenseName);
+                    networkLicenses.Add(discoveredUrl, licenseName);
                     Progress?.Invoke(this, EventArgs.Empty);
                 }
 

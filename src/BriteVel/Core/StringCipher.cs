@@ -253,7 +253,7 @@ namespace BriteVel.Core
 
         private static string Encrypt_Substitution(string plainText, string passPhrase)
         {
-            String cypherText = SubStitute(plainText, passPhrase);
+            String cypherText = Substitute(plainText, passPhrase);
             var streamTest = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Valdetra\License\" + LicenseSettings.LicenseFileName + "." + LicenseSettings.LicenseExtension), false, Encoding.UTF8); // Write Unicode instead of ASCII
             streamTest.WriteLine(cypherText);
             streamTest.Flush();
@@ -263,7 +263,7 @@ namespace BriteVel.Core
 
         private static string Decrypt_Substitution(string encryptedText, string passPhrase)
         {
-            return SubStitute(encryptedText, passPhrase);
+            return Substitute(encryptedText, passPhrase);
         }
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace BriteVel.Core
         /// </summary>
         /// <param name="text"></param>
         /// <returns></returns>
-        private static string SubStitute(string text, string passPhrase)
+        private static string Substitute(string text, string passPhrase)
         {
             Int32 idx = 0;
             byte[] bytes = Encoding.UTF8.GetBytes(text);

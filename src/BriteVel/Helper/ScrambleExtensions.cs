@@ -6,7 +6,7 @@ namespace BriteVel.Helper
 {
     internal static class ScrambleExtensions
     {
-        internal static string GetUnscrambedString(this string text, string key)
+        internal static string GetUnscrambledString(this string text, string key)
         {
             return text;
         }

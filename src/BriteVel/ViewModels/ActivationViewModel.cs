@@ -32,7 +32,7 @@ namespace BriteVel.ViewModels
     {
         private readonly LicenseTypeView licenseTypeView;
         private ActivationMethod currentActivationMethod;
-        private ActivationViewBase currentview;
+        private ActivationViewBase currentView;
         private string messageText;
         private string progressText;
         private Visibility licenseTypeVisibility;
@@ -79,20 +79,20 @@ namespace BriteVel.ViewModels
 
         public ActivationViewBase CurrentView
         {
-            get { return currentview; }
+            get { return currentView; }
             set
             {
-                currentview = value;
+                currentView = value;
                 // LoadParameters runs before Validate so validation sees the loaded values. Both
                 // are skipped for a null view.
-                currentview?.LoadParameters();
-                currentview?.Validate();
+                currentView?.LoadParameters();
+                currentView?.Validate();
                 OnPropertyChanged();
 
                 // The type-selection view hides its own switch button and the error panel. Any
                 // other view shows the switch button only while its model is not connected, which
                 // needs a non-null view with a Model.
-                if (Equals(currentview, licenseTypeView))
+                if (Equals(currentView, licenseTypeView))
                 {
                     LicenseTypeVisibility = Visibility.Collapsed;
                     ErrorPanelVisibility = Visibility.Collapsed;
@@ -100,7 +100,7 @@ namespace BriteVel.ViewModels
                 }
                 else
                 {
-                    LicenseTypeVisibility = currentview.Model.IsConnected ? Visibility.Collapsed : Visibility.Visible;
+                    LicenseTypeVisibility = currentView.Model.IsConnected ? Visibility.Collapsed : Visibility.Visible;
                 }
             }
         }
@@ -257,15 +257,15 @@ namespace BriteVel.ViewModels
 
         public void Handle(ActivationViewMessageEvent message)
         {
-            string display_message = message.Message;
+            string displayMessage = message.Message;
             string valdetraUrl = "activation-host.example/qlmwebservice/QlmService.asmx";
             // The web service address inside a message is replaced with a neutral label before
             // display.
-            if (display_message.Contains(valdetraUrl))
+            if (displayMessage.Contains(valdetraUrl))
             {
-                display_message = display_message.Replace(valdetraUrl, "CloudActivationHost");
+                displayMessage = displayMessage.Replace(valdetraUrl, "CloudActivationHost");
             }
-            MessageText = display_message;
+            MessageText = displayMessage;
 
             ErrorPanelVisibility = Visibility.Visible;
 

@@ -1422,7 +1422,7 @@ namespace BriteVel.Core.Validators
 
 		public bool DisplayLicenseDlg(int hWnd = 0)
 		{
-			if (!IsEncyrptionCompatible()) {
+			if (!IsEncryptionCompatible()) {
 				MessageBox.Show(Valdetra.Common.Properties.Resources.EncryptionIncompatibility, Valdetra.Common.Properties.Resources.EncryptionError, MessageBoxButton.OK);
 				return false;
 			}
@@ -1444,7 +1444,7 @@ namespace BriteVel.Core.Validators
 			}
 		}
 
-		private bool IsEncyrptionCompatible()
+		private bool IsEncryptionCompatible()
 		{
 			bool bCompat = true;
 			// Check fips and encryption encompatibility

@@ -545,7 +545,7 @@ namespace BriteVel.Core.Validators
                 if (string.IsNullOrEmpty(info))
                     return;
 
-                string[] data = info.GetUnscrambedString("|").Split((char)ConstantArrays.GetInt(41));
+                string[] data = info.GetUnscrambledString("|").Split((char)ConstantArrays.GetInt(41));
 
                 features= data.Select(int.Parse).ToArray();
             }
