@@ -82,12 +82,12 @@ namespace BriteVel.Core
             try
             {
                 EndpointDiscoveryMetadata endpointDiscoveryMetadata = e.EndpointDiscoveryMetadata;
-                var url = endpointDiscoveryMetadata.Address.Uri.Host;
+                var host = endpointDiscoveryMetadata.Address.Uri.Host;
                 var port = endpointDiscoveryMetadata.Address.Uri.Port;
 
                 string licenseName;
                 Uri discoveredUrl;
-                if (licenseValidator.VerifyConnection(url, port, out licenseName, out discoveredUrl))
+                if (licenseValidator.VerifyConnection(host, port, out licenseName, out discoveredUrl))
                 {
                     networkLicenses.Add(discoveredUrl, licenseName);
                     Progress?.Invoke(this, EventArgs.Empty);

@@ -197,18 +197,18 @@ namespace BriteVel.Core
             ArraySegment<byte> saltArraySegment = ConvertStringToArraySegment(salt);
             ArraySegment<byte> plainTextArraySegment = ConvertStringToArraySegment(plainText);
             byte[] uniqueBytes = SafeUTF8.GetBytes(Regex.Replace(passPhrase, @"[^a-zA-Z0-9]", ""));
-            byte[] inferno = null;
+            byte[] encryptedBytes = null;
             try
             {
-                inferno = SuiteB.Encrypt(uniqueBytes, plainTextArraySegment, saltArraySegment);
+                encryptedBytes = SuiteB.Encrypt(uniqueBytes, plainTextArraySegment, saltArraySegment);
             }
-            catch (Exception ePerf)
+            catch (Exception ex)
             {
-                throw new Exception("inferno encryption exception", ePerf);
+                throw new Exception("inferno encryption exception", ex);
             }
-            if (inferno != null)
+            if (encryptedBytes != null)
             {
-                encryptedString = Convert.ToBase64String(inferno);
+                encryptedString = Convert.ToBase64String(encryptedBytes);
             }
             else
             {
@@ -231,18 +231,18 @@ namespace BriteVel.Core
             ArraySegment<Byte> saltArraySegment = ConvertStringToArraySegment(salt);
             ArraySegment<Byte> cipherTextArraySegment = new ArraySegment<byte>(Convert.FromBase64String(cipherText));
             byte[] uniqueBytes = SafeUTF8.GetBytes(Regex.Replace(passPhrase, @"[^a-zA-Z0-9]", ""));
-            byte[] inferno = null;
+            byte[] decryptedBytes = null;
             try
             {
-                inferno = SuiteB.Decrypt(uniqueBytes, cipherTextArraySegment, saltArraySegment);
+                decryptedBytes = SuiteB.Decrypt(uniqueBytes, cipherTextArraySegment, saltArraySegment);
             }
-            catch (Exception ePerf)
+            catch (Exception ex)
             {
-                throw new Exception("inferno decryption exception", ePerf);
+                throw new Exception("inferno decryption exception", ex);
             }
-            if (inferno != null)
+            if (decryptedBytes != null)
             {
-                textData = System.Text.Encoding.UTF8.GetString(inferno);
+                textData = System.Text.Encoding.UTF8.GetString(decryptedBytes);
             }
             else
             {
@@ -254,10 +254,10 @@ namespace BriteVel.Core
         private static string Encrypt_Substitution(string plainText, string passPhrase)
         {
             String cypherText = Substitute(plainText, passPhrase);
-            var streamTest = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Valdetra\License\" + LicenseSettings.LicenseFileName + "." + LicenseSettings.LicenseExtension), false, Encoding.UTF8); // Write Unicode instead of ASCII
-            streamTest.WriteLine(cypherText);
-            streamTest.Flush();
-            streamTest.Close();
+            var writer = new StreamWriter(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Valdetra\License\" + LicenseSettings.LicenseFileName + "." + LicenseSettings.LicenseExtension), false, Encoding.UTF8); // Write Unicode instead of ASCII
+            writer.WriteLine(cypherText);
+            writer.Flush();
+            writer.Close();
             return cypherText;
         }
 
@@ -283,11 +283,11 @@ namespace BriteVel.Core
             return Encoding.UTF8.GetString(bytes);
         }
 
-        private static byte GetSubstitutionKey(Int32 id, string passPhrase)
+        private static byte GetSubstitutionKey(Int32 position, string passPhrase)
         {
             string sPattern = "[^a-zA-Z0-9]";
             string strippedPassPhrase = Regex.Replace(passPhrase, sPattern, "");
-            Int32 idx = id % strippedPassPhrase.Length;
+            Int32 idx = position % strippedPassPhrase.Length;
             return Encoding.UTF8.GetBytes(strippedPassPhrase)[idx];
         }
 

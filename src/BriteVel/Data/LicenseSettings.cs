@@ -472,19 +472,19 @@ namespace BriteVel.Data
             {
                 // Get a FileSecurity object that represents the
                 // current security settings.
-                FileSecurity fsTest = File.GetAccessControl(path);
+                FileSecurity fileSecurity = File.GetAccessControl(path);
 
                 // Add the FileSystemAccessRule to the security settings.
                 // Give Everyone full control of the file
-                fsTest.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier("S-1-1-0"),
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier("S-1-1-0"),
                     FileSystemRights.FullControl, AccessControlType.Allow));
 
                 // Give the users full control of the file
-                fsTest.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier("S-1-5-32-545"),
+                fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(new System.Security.Principal.SecurityIdentifier("S-1-5-32-545"),
                     System.Security.AccessControl.FileSystemRights.FullControl, System.Security.AccessControl.AccessControlType.Allow));
 
                 // Set the new access settings.
-                File.SetAccessControl(path, fsTest);
+                File.SetAccessControl(path, fileSecurity);
             }
             catch ( Exception fe)
             {

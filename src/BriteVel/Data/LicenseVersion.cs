@@ -133,14 +133,14 @@ namespace BriteVel.Data
 
         private static string GetServerLicenseDir()
         {
-            string susa = licenseBaseDir;
-            if (string.IsNullOrEmpty(susa))
+            string baseDir = licenseBaseDir;
+            if (string.IsNullOrEmpty(baseDir))
             {
-                susa = "C:\\ProgramData";
-                Trace.TraceWarning("'CommonApplicationData' variable returned null but it restored to " + susa);
+                baseDir = "C:\\ProgramData";
+                Trace.TraceWarning("'CommonApplicationData' variable returned null but it restored to " + baseDir);
             }
 
-            string licenseDir = Path.Combine(susa, @"Valdetra\License");
+            string licenseDir = Path.Combine(baseDir, @"Valdetra\License");
             if (!Directory.Exists(licenseDir))
             {
                 Directory.CreateDirectory(licenseDir);
@@ -167,16 +167,16 @@ namespace BriteVel.Data
                 string filePath = GetFilePath(instance);
                 File.WriteAllText(filePath, strValue);
 
-                var fileInfo = File.GetAccessControl(filePath);
-                fileInfo.AddAccessRule(new FileSystemAccessRule(
+                var fileSecurity = File.GetAccessControl(filePath);
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(
                     new SecurityIdentifier(WellKnownSidType.WorldSid, null),
                     FileSystemRights.FullControl,
                     AccessControlType.Allow));
-                fileInfo.AddAccessRule(new FileSystemAccessRule(
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(
                     new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
                     FileSystemRights.FullControl,
                     AccessControlType.Allow));
-                File.SetAccessControl(filePath, fileInfo);
+                File.SetAccessControl(filePath, fileSecurity);
             }
             catch (Exception)
             {

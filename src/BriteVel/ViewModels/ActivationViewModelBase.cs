@@ -184,7 +184,7 @@ namespace BriteVel.ViewModels
                     {
                         if (thisProcess.Id != process.Id)
                         {
-                            FindAllProcessesSpawnedBy((uint)thisProcess.Id);
+                            KillProcessesSpawnedBy((uint)thisProcess.Id);
                         }
                     }
                 }
@@ -203,9 +203,9 @@ namespace BriteVel.ViewModels
         /// </summary>
         /// <param name="parentProcessId"></param>
         /// <returns></returns>
-        private static int FindAllProcessesSpawnedBy(uint parentProcessId)
+        private static int KillProcessesSpawnedBy(uint parentProcessId)
         {
-            int subProcesses = 0;
+            int killedCount = 0;
 
             // NOTE: Process Ids are reused!
             string query = $"SELECT * FROM Win32_Process WHERE ParentProcessId={parentProcessId}";
@@ -234,7 +234,7 @@ namespace BriteVel.ViewModels
                                 continue;
 
                             process.Kill();
-                            subProcesses++;
+                            killedCount++;
                         }
                         catch (ArgumentException) { }
                         catch (InvalidOperationException) { }
@@ -243,7 +243,7 @@ namespace BriteVel.ViewModels
                 }
             }
 
-            return subProcesses;
+            return killedCount;
         }
 
         #endregion

@@ -182,17 +182,17 @@ namespace BriteVel.ViewModels
             if (strKey != null)
             {
                 int iLen = strKey.Length;
-                int iBlocks = 0;
+                int iChars = 0;
                 for (int i = 0; i < iLen; i++)
                 {
                     char c = strKey[i];
                     if (char.IsLetterOrDigit(c))
                     {
-                        iBlocks++;
+                        iChars++;
                         strLocal.Append(c);
                         if (i != iLen - 1)
                         {
-                            if ((iBlocks % 5) == 0)
+                            if ((iChars % 5) == 0)
                             {
                                 strLocal.Append("-");
                             }

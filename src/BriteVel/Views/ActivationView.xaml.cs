@@ -36,10 +36,10 @@ namespace BriteVel.Views
 
             ServiceFactory.Register(licenseValidator);
 
-            var vmService = new ViewManagerService();
-            ServiceFactory.Register(vmService);
+            var viewManager = new ViewManagerService();
+            ServiceFactory.Register(viewManager);
 
-            vmService.RegisterWindow(this);
+            viewManager.RegisterWindow(this);
 
             // Runs after the registrations, so the view model can resolve them; Close is passed in
             // so the view model can end the window itself.

@@ -329,9 +329,9 @@ namespace BriteVel.Core.Validators
 
 			StringCipher.eEncryptionMethod eMethod = StringCipher.eEncryptionMethod.eUninitialized;
 			try {
-				string section = isServerLicense == true ? "NetworkLicenseManager" : "RoadEng";
+				string productName = isServerLicense == true ? "NetworkLicenseManager" : "RoadEng";
 				bool bPerformEncryptionInit = true;
-				eMethod = StringCipher.GetIniEncryptionSetting(section, Constants.CurrentRoadEngVersion, bPerformEncryptionInit);
+				eMethod = StringCipher.GetIniEncryptionSetting(productName, Constants.CurrentRoadEngVersion, bPerformEncryptionInit);
 				Log(string.Format("encryption setting ({0}) handled", (int)eMethod), LicenseSettings.LoggingLevel.eLogInformation);
 			} catch (Exception excp) {
 				Log("excp encryption setting: " + excp.Message, LicenseSettings.LoggingLevel.eLogError);
@@ -1448,9 +1448,9 @@ namespace BriteVel.Core.Validators
 		{
 			bool bCompat = true;
 			// Check fips and encryption encompatibility
-			string key = "NetworkLicenseManager";
+			string productName = "NetworkLicenseManager";
 			bool bPerformEncryptionInit = false;
-			StringCipher.eEncryptionMethod eMethod = StringCipher.GetIniEncryptionSetting(key, Constants.CurrentRoadEngVersion, bPerformEncryptionInit);
+			StringCipher.eEncryptionMethod eMethod = StringCipher.GetIniEncryptionSetting(productName, Constants.CurrentRoadEngVersion, bPerformEncryptionInit);
 			if (FIPSRegistry.GetFIPSEnabledKey("Enabled").Equals("1") && eMethod != StringCipher.eEncryptionMethod.eAes)
 				bCompat = false;
 

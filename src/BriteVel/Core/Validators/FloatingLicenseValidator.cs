@@ -181,7 +181,7 @@ namespace BriteVel.Core.Validators
         {
             NeedsToReturnLicense = false;
 
-            string clientKey = string.Join("|", licenseValidator.GetCustomerInfo(), licenseValidator.Id.ToString(), MachineProcessorIdentifier(), username, licenseValidator.ProductCode, computerKey);
+            string clientKey = string.Join("|", licenseValidator.GetCustomerInfo(), licenseValidator.Id.ToString(), MachineProcessIdentifier(), username, licenseValidator.ProductCode, computerKey);
 
             try
             {
@@ -201,7 +201,7 @@ namespace BriteVel.Core.Validators
                         throw new Exception(ErrorMessage);
                     }
 
-                    GetVersion();
+                    LoadFeatures();
 
                     ErrorMessage = "";
 
@@ -221,18 +221,18 @@ namespace BriteVel.Core.Validators
             catch (Exception ex)
             {
                 ErrorMessage = ex.Message;
-                string errorMessage = string.Empty;
+                string message = string.Empty;
 
                 if ((ex.Message.Contains(FloatingError.CouldNotConnect))|| (ex.Message.Contains(FloatingError.CouldNotConnectTheServerActively)))
                 {
-                    errorMessage = FloatingError.LicenseManagerNotRunningOrNoLicenses;
+                    message = FloatingError.LicenseManagerNotRunningOrNoLicenses;
                 }
                 else
                 {
-                    errorMessage = FloatingError.CouldNotFindLicenseAvailable;
+                    message = FloatingError.CouldNotFindLicenseAvailable;
                 }
 
-                throw new Exception(errorMessage);
+                throw new Exception(message);
             }
 
             isConnected = false;
@@ -241,7 +241,7 @@ namespace BriteVel.Core.Validators
 
         public bool ReleaseLicense()
         {
-            string clientKey = string.Join("|", MachineProcessorIdentifier(), username, licenseValidator.ProductCode, computerKey);
+            string clientKey = string.Join("|", MachineProcessIdentifier(), username, licenseValidator.ProductCode, computerKey);
 
             try
             {
@@ -536,7 +536,7 @@ namespace BriteVel.Core.Validators
            return serviceClient.State == CommunicationState.Opened || serviceClient.State == CommunicationState.Created;
         }
         
-        private void GetVersion()
+        private void LoadFeatures()
         {
             try
             {
@@ -588,7 +588,7 @@ namespace BriteVel.Core.Validators
             }, cancellationToken);
         }
 
-        private static string MachineProcessorIdentifier()
+        private static string MachineProcessIdentifier()
         {
             Process currentProcess = Process.GetCurrentProcess();
             return $"{currentProcess.MachineName}{currentProcess.Id}";
