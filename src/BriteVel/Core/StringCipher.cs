@@ -41,7 +41,7 @@ namespace BriteVel.Core
             }
             else if (EncryptionMethod == eEncryptionMethod.eAes)
             {
-                return Encrypt_Aes(plainText, passPhrase, "SALT_PLACEHOLDER");
+                return Encrypt_Aes(plainText, passPhrase, CipherConstants.Salt);
             }
             else if (EncryptionMethod == eEncryptionMethod.eSubtitution)
             {
@@ -78,7 +78,7 @@ namespace BriteVel.Core
             }
             else if (EncryptionMethod == eEncryptionMethod.eAes)
             {
-                return Decrypt_Aes(cipherText, passPhrase, "SALT_PLACEHOLDER");
+                return Decrypt_Aes(cipherText, passPhrase, CipherConstants.Salt);
             }
             else if (EncryptionMethod == eEncryptionMethod.eSubtitution)
             {
@@ -117,7 +117,7 @@ namespace BriteVel.Core
             byte[] plainTextBytes = Encoding.UTF8.GetBytes(plainText);
             using (var password = new Rfc2898DeriveBytes(passPhrase, saltStringBytes, DerivationIterations))
             {
-                byte[] keyBytes = password.GetBytes(256 / 8);
+                byte[] keyBytes = password.GetBytes(CipherConstants.Keysize / 8);
                 using (var symmetricKey = new RijndaelManaged())
                 {
                     symmetricKey.BlockSize = 256;
@@ -152,15 +152,15 @@ namespace BriteVel.Core
         {
             byte[] cipherTextBytesWithSaltAndIv = Convert.FromBase64String(cipherText);
             // Get the salt bytes by extracting the first 32 bytes from the supplied cipherText bytes.
-            var saltStringBytes = cipherTextBytesWithSaltAndIv.Take(256 / 8).ToArray();
+            var saltStringBytes = cipherTextBytesWithSaltAndIv.Take(CipherConstants.Keysize / 8).ToArray();
             // Get the IV bytes by extracting the next 32 bytes from the supplied cipherText bytes.
-            var ivStringBytes = cipherTextBytesWithSaltAndIv.Skip(256 / 8).Take(256 / 8).ToArray();
+            var ivStringBytes = cipherTextBytesWithSaltAndIv.Skip(CipherConstants.Keysize / 8).Take(CipherConstants.Keysize / 8).ToArray();
             // Get the actual cipher text bytes by removing the first 64 bytes from the cipherText string.
-            var cipherTextBytes = cipherTextBytesWithSaltAndIv.Skip((256 / 8) * 2).Take(cipherTextBytesWithSaltAndIv.Length - ((256 / 8) * 2)).ToArray();
+            var cipherTextBytes = cipherTextBytesWithSaltAndIv.Skip((CipherConstants.Keysize / 8) * 2).Take(cipherTextBytesWithSaltAndIv.Length - ((CipherConstants.Keysize / 8) * 2)).ToArray();
 
             using (var password = new Rfc2898DeriveBytes(passPhrase, saltStringBytes, DerivationIterations))
             {
-                byte[] keyBytes = password.GetBytes(256 / 8);
+                byte[] keyBytes = password.GetBytes(CipherConstants.Keysize / 8);
                 using (var symmetricKey = new RijndaelManaged())
                 {
                     symmetricKey.BlockSize = 256;
@@ -307,12 +307,12 @@ namespace BriteVel.Core
             var iniFile = string.Empty;
             var iniSection = string.Empty;
             string sDirPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Valdetra");
-            if (sProductName.Equals("RoadEng")) // SPRINT8 - 438
+            if (sProductName.Equals("RoadEng"))
             {
                 iniFile = string.Format(@"{0}\{1}{2}\Valdetra.ini", sDirPath, sProductName, nProductVersion);
                 iniSection = "RoadEng";
             }
-            else if (sProductName.Equals("NetworkLicenseManager")) // SPRINT8 - 438
+            else if (sProductName.Equals("NetworkLicenseManager"))
             {
                 iniFile = sDirPath + @"\ValdetraNetworkService\LicenseMgr.ini";
                 iniSection = "LicenseManager";
