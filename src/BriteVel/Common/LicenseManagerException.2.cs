@@ -14,24 +14,19 @@ namespace BriteVel.Common
 		/// </summary>
 		internal static int MapErrorCode(int errorCode)
 		{
-			int result;
 			if (errorCode == 101)
 			{
-				result = -54;
-				return result;
+				return -54;
 			}
 			if (errorCode == 106)
 			{
-				result = -56;
-				return result;
+				return -56;
 			}
 			if (errorCode == 110)
 			{
-				result = -55;
-				return result;
+				return -55;
 			}
-			result = -1;
-			return result;
+			return -1;
 		}
 	}
 }

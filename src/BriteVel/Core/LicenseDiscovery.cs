@@ -38,7 +38,7 @@ namespace BriteVel.Core
             networkLicenses.Clear();
             isFindCompleted = false;
 
-            var taskSearch = Task.Run(() =>
+            return Task.Run(() =>
             {
                 // Create a client with a UDP discovery endpoint
                 using DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
@@ -73,8 +73,6 @@ namespace BriteVel.Core
                 return;
 
             }, tokenSource.Token);
-
-            return taskSearch;
         }
 
         private void DiscoveryClientFindProgressChanged(object sender, FindProgressChangedEventArgs e)

@@ -18,8 +18,7 @@ namespace BriteVel.Helper
             if (targetType != typeof(Visibility))
                 throw new InvalidOperationException("The target must be a Visibility");
 
-            var ConvertedValue = ((value != null) && !(bool)value) ? Visibility.Visible : Visibility.Collapsed;
-            return ConvertedValue;
+            return ((value != null) && !(bool)value) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

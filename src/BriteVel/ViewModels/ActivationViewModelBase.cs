@@ -56,7 +56,6 @@ namespace BriteVel.ViewModels
 
         public virtual void Validate()
         {
-            ;
         }
 
         public virtual void LoadParameters()
@@ -167,13 +166,10 @@ namespace BriteVel.ViewModels
 
             // determine if any modules are active
             string[] processNames = new string[] { "Location", "Terrain", "survey" };
-            int[] processRunCounts = new int[processNames.Length];
-            int index = 0;
 
             foreach (string procName in processNames)
             {
                 Process[] processes = Process.GetProcessesByName(procName);
-                processRunCounts[index] = processes.Length;
 
                 // Child processes of this process are ended only when a name has more than one
                 // running instance, once for each instance other than this one.
@@ -192,7 +188,7 @@ namespace BriteVel.ViewModels
                 foreach (Process process in processes)
                     process.Dispose();
 
-                keyfileInUseCount += processRunCounts[index++];
+                keyfileInUseCount += processes.Length;
             }
 
             return keyfileInUseCount;

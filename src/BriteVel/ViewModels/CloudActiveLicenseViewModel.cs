@@ -80,7 +80,7 @@ namespace BriteVel.ViewModels
         {
             if (this.FindActiveRoadEngModules() > 1) //RoadEng
             {
-                MessageBox.Show(Valdetra.Common.Properties.Resources.CloseAllRoadEng, Valdetra.Common.Properties.Resources.ReturnLicense, MessageBoxButton.OK);
+                MessageBox.Show(Resources.CloseAllRoadEng, Resources.ReturnLicense, MessageBoxButton.OK);
             }
             else
             {

@@ -567,7 +567,7 @@ namespace BriteVel.ViewModels
                 return;
             }
             // Requires the selected entry to be in the list before anything is deleted.
-            if (this.LicenseList.Contains(this.SelectedLicense) != false)
+            if (this.LicenseList.Contains(this.SelectedLicense))
             {
                 fLicense.DeleteStoredLicense(this.SelectedLicense.Uri);
                 this.LicenseList.Remove(this.SelectedLicense);

@@ -1834,7 +1834,7 @@ namespace BriteVel.Core.Validators
 
         public void GetEncryptionMethod(ref string method)
         {
-            method = string.Format("validator init status=(" + iInitStatus + "), IsServer=(" + IsServerLicense + "), encryption init status=(" + StringCipher.bEncryptionInitialized + "), encryption method=(" + StringCipher.EncryptionMethod + ")");
+            method = "validator init status=(" + iInitStatus + "), IsServer=(" + IsServerLicense + "), encryption init status=(" + StringCipher.bEncryptionInitialized + "), encryption method=(" + StringCipher.EncryptionMethod + ")";
         }
 
         /// <summary>
