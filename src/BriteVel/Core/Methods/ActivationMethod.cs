@@ -19,7 +19,7 @@ namespace BriteVel.Core.Methods
         protected readonly EventAggregator EventAggregator;
         protected readonly ViewManagerService ViewManager;
         protected Action<bool> ActivationAction;
-        protected LicenseValidator Lv;
+        protected LicenseValidator LicenseValidator;
         internal ActivationViewBase View { get; set; }
 
         public abstract LicenseTypes LicenseType { get; }
